@@ -16,6 +16,12 @@ namespace PowersavingTray.Tests
                 Assert.Equal(new[] { "Set Performance", "Set Energy Saving", "Monitoring ✓", "Foreground Monitoring ✓", "Settings", "Exit" },
                     app.MenuTexts);
             }
+
+            using (var app = new TrayApp(TrayApp.Configuration(monitoring: false), "", TrayApp.HighPerformance))
+            {
+                Assert.Equal("Performance", app.TrayText);
+                Assert.Equal("Set Performance ✓", app.MenuTexts[0]);
+            }
         }
     }
 }
