@@ -31,7 +31,7 @@ namespace PowersavingTray
 
             foreach (string line in lines)
             {
-                if (line.Contains("GUID des Energieschemas") || line.Contains("Power Setting Index"))
+                if (line.Contains("GUID des Energieschemas") || line.Contains("Power Scheme GUID"))
                 {
                     string[] parts = line.Split(new[] { ':' });
                     if (parts.Length > 1)

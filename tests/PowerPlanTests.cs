@@ -1,0 +1,47 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using Xunit;
+
+namespace PowersavingTray.Tests
+{
+    public class PowerPlanTests
+    {
+        private static string GetActivePowerPlan() =>
+            (string)typeof(AppSettings).Assembly.GetType("PowersavingTray.PowerPlanHelper")
+                .GetMethod("GetActivePowerPlan").Invoke(null, null);
+
+        /// <summary>Runs GetActivePowerPlan with a powercfg.exe of the test's own first on PATH.</summary>
+        private static string GetActivePowerPlanFrom(string output)
+        {
+            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "powercfg-" + Guid.NewGuid().ToString("N"))).FullName;
+            string script = Path.Combine(folder, "powercfg.exe");
+            File.WriteAllText(script, "#!/bin/sh\nprintf '" + output + "'\n");
+            Process.Start("chmod", "+x " + script).WaitForExit();
+            string path = Environment.GetEnvironmentVariable("PATH");
+            Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
+            try
+            {
+                return GetActivePowerPlan();
+            }
+            finally
+            {
+                Environment.SetEnvironmentVariable("PATH", path);
+            }
+        }
+
+        [Fact]
+        public void ActivePlanIsReadFromGermanOrEnglishOutputAndNullWithoutMatch()
+        {
+            string state = Path.GetTempFileName();
+            File.WriteAllText(state, TrayApp.PowerSaver);
+            Environment.SetEnvironmentVariable("POWERCFG_STATE", state);
+            Assert.Equal(TrayApp.PowerSaver, GetActivePowerPlan());
+
+            Assert.Equal(TrayApp.HighPerformance, GetActivePowerPlanFrom(
+                "GUID des Energieschemas: " + TrayApp.HighPerformance + "  (Hoechstleistung)\\n" +
+                "    Index der aktuellen Wechselstromeinstellung: 0x00000708\\n"));
+            Assert.Null(GetActivePowerPlanFrom("Ungueltige Parameter\\n"));
+        }
+    }
+}
