@@ -5,7 +5,7 @@ using Xunit;
 
 namespace PowersavingTray.Tests
 {
-    public class PowerPlanTests
+    public class RuleTests
     {
         private static string GetActivePowerPlan() =>
             (string)typeof(AppSettings).Assembly.GetType("PowersavingTray.PowerPlanHelper")
@@ -42,6 +42,24 @@ namespace PowersavingTray.Tests
                 "GUID des Energieschemas: " + TrayApp.HighPerformance + "  (Hoechstleistung)\\n" +
                 "    Index der aktuellen Wechselstromeinstellung: 0x00000708\\n"));
             Assert.Null(GetActivePowerPlanFrom("Ungueltige Parameter\\n"));
+        }
+
+        [Fact]
+        public void ConfigurationIgnoresUnknownLinesKeepsMissingKeysAndRejectsBadValues()
+        {
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "config-" + Guid.NewGuid().ToString("N"))).FullName);
+            File.WriteAllText("Konfiguration.txt", TrayApp.Configuration());
+            AppSettings.ReadConfiguration();
+
+            File.WriteAllText("Konfiguration.txt", "Unknown=1\nPerformancePlan " + TrayApp.Balanced + "\nMonitoringIntervalSeconds=5");
+            AppSettings settings = AppSettings.ReadConfiguration();
+            Assert.Equal(TrayApp.HighPerformance, settings.PerformancePlanGuid);
+            Assert.Equal(5, settings.MonitoringIntervalSeconds);
+
+            File.WriteAllText("Konfiguration.txt", "MonitoringEnabled=yes");
+            Assert.Throws<FormatException>(() => AppSettings.ReadConfiguration());
+            File.WriteAllText("Konfiguration.txt", "MonitoringIntervalSeconds=ten");
+            Assert.Throws<FormatException>(() => AppSettings.ReadConfiguration());
         }
     }
 }

@@ -1,0 +1,90 @@
+using System.Linq;
+using System.Windows.Forms;
+using Xunit;
+
+namespace PowersavingTray.Tests
+{
+    public class SettingsTests
+    {
+        private static SettingsForm OpenSettings(TrayApp app)
+        {
+            app.Click("Settings");
+            app.Click("Settings");
+            return app.Ui(() => Application.OpenForms.OfType<SettingsForm>().Single());
+        }
+
+        [Fact]
+        public void SettingsOpensOnceFilledFromFilesAndSaveAppliesAtOnce()
+        {
+            using (var app = new TrayApp(TrayApp.Configuration(monitoring: false), "alpha\nbeta"))
+            {
+                SettingsForm form = OpenSettings(app);
+                Assert.Equal(new[] { TrayApp.HighPerformance, TrayApp.PowerSaver, "1", "False", "alpha\nbeta" }, app.Ui(() => new[]
+                {
+                    TrayApp.Find<TextBox>(form, "performancePlanTextBox").Text,
+                    TrayApp.Find<TextBox>(form, "energySavingPlanTextBox").Text,
+                    TrayApp.Find<TextBox>(form, "monitoringIntervalTextBox").Text,
+                    TrayApp.Find<CheckBox>(form, "monitoringCheckBox").Checked.ToString(),
+                    TrayApp.Find<TextBox>(form, "processListTextBox").Text
+                }));
+
+                app.Ui(() =>
+                {
+                    TrayApp.Find<TextBox>(form, "performancePlanTextBox").Text = TrayApp.Balanced;
+                    TrayApp.Find<CheckBox>(form, "foregroundMonitoringCheckBox").Checked = true;
+                    TrayApp.Find<TextBox>(form, "processListTextBox").Text = "gamma";
+                    TrayApp.Find<Button>(form, "saveButton").PerformClick();
+                    return 0;
+                });
+                Assert.Equal(TrayApp.Configuration(monitoring: false, foreground: true, performance: TrayApp.Balanced),
+                    app.ReadFile("Konfiguration.txt").Trim());
+                Assert.Equal("gamma", app.ReadFile("ProzessListe.txt").Trim());
+                Assert.Equal("Performance", app.TrayText);
+                Assert.Contains("Foreground Monitoring ✓", app.MenuTexts);
+            }
+        }
+
+        [Fact]
+        public void GetPlansStartsCmdWithPowercfgList()
+        {
+            using (var app = new TrayApp(TrayApp.Configuration(monitoring: false), ""))
+            {
+                app.Record("cmd.exe");
+                SettingsForm form = OpenSettings(app);
+                app.Ui(() => { TrayApp.Find<Button>(form, "getPlansButton").PerformClick(); return 0; });
+                TrayApp.WaitFor(() => app.Recorded("cmd.exe") == "/k powercfg /list");
+            }
+        }
+
+        [Fact]
+        public void ChooseAppendsSelectedNamesOnceAndCancelAppendsNothing()
+        {
+            using (var app = new TrayApp(TrayApp.Configuration(monitoring: false), "alpha"))
+            {
+                SettingsForm form = OpenSettings(app);
+                Pick(app, form, "OK", "alpha", "beta");
+                Pick(app, form, "Cancel", "gamma");
+                Assert.Equal(new[] { "alpha", "beta" }, app.Ui(() => TrayApp.Find<TextBox>(form, "processListTextBox").Lines));
+            }
+        }
+
+        /// <summary>
+        /// Opens the picker, puts the names into its list (under Mono it lists no process), selects
+        /// them and closes the picker with the button.
+        /// </summary>
+        private static void Pick(TrayApp app, SettingsForm form, string button, params string[] names)
+        {
+            app.BeginUi(() => form.Controls.OfType<Button>().First(b => b.Text == "choose").PerformClick());
+            Form picker = null;
+            TrayApp.WaitFor(() => (picker = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Select Processes"))) != null);
+            app.Ui(() =>
+            {
+                ListBox list = picker.Controls.OfType<ListBox>().Single();
+                list.Items.AddRange(names);
+                for (int i = 0; i < names.Length; i++) list.SetSelected(i, true);
+                picker.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
+                return 0;
+            });
+        }
+    }
+}
