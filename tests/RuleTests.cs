@@ -1,5 +1,4 @@
 using System;
-using System.Diagnostics;
 using System.IO;
 using Xunit;
 
@@ -15,9 +14,7 @@ namespace PowersavingTray.Tests
         private static string GetActivePowerPlanFrom(string output)
         {
             string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "powercfg-" + Guid.NewGuid().ToString("N"))).FullName;
-            string script = Path.Combine(folder, "powercfg.exe");
-            File.WriteAllText(script, "#!/bin/sh\nprintf '" + output + "'\n");
-            Process.Start("chmod", "+x " + script).WaitForExit();
+            TrayApp.WriteScript(Path.Combine(folder, "powercfg.exe"), "printf '" + output + "'");
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
             try
