@@ -39,10 +39,11 @@ int GetWindowThreadProcessId(Window window, int *pid)
         unsigned char *data = NULL;
         if (XGetWindowProperty(display, window, pid_atom, 0, 1, False, XA_CARDINAL, &type, &format,
                                &items, &after, &data) == Success && data) {
-            if (items == 1)
+            int found = items == 1;
+            if (found)
                 *pid = (int)*(unsigned long *)data;
             XFree(data);
-            if (items == 1)
+            if (found)
                 return 0;
         }
         if (!XQueryTree(display, window, &root, &parent, &children, &count))
