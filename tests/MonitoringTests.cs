@@ -23,9 +23,9 @@ namespace PowersavingTray.Tests
                 Thread.Sleep(2500);
                 Assert.Equal(changed, File.GetLastWriteTimeUtc(scheme));
 
-                File.WriteAllText(Path.Combine(app.Folder, "ProzessListe.txt"), "other");
+                app.WriteFile("ProzessListe.txt", "other");
                 TrayApp.WaitFor(() => app.ActiveScheme == TrayApp.PowerSaver);
-                File.WriteAllText(Path.Combine(app.Folder, "ProzessListe.txt"), "worksleep");
+                app.WriteFile("ProzessListe.txt", "worksleep");
                 TrayApp.WaitFor(() => app.ActiveScheme == TrayApp.HighPerformance);
 
                 process.Kill();

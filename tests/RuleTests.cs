@@ -13,7 +13,7 @@ namespace PowersavingTray.Tests
         /// <summary>Runs GetActivePowerPlan with a powercfg.exe of the test's own first on PATH.</summary>
         private static string GetActivePowerPlanFrom(string output)
         {
-            string folder = Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "powercfg-" + Guid.NewGuid().ToString("N"))).FullName;
+            string folder = TrayApp.NewFolder("powercfg-");
             TrayApp.WriteScript(Path.Combine(folder, "powercfg.exe"), "printf '" + output + "'");
             string path = Environment.GetEnvironmentVariable("PATH");
             Environment.SetEnvironmentVariable("PATH", folder + ":" + path);
@@ -44,7 +44,7 @@ namespace PowersavingTray.Tests
         [Fact]
         public void ConfigurationIgnoresUnknownLinesKeepsMissingKeysAndRejectsBadValues()
         {
-            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), "config-" + Guid.NewGuid().ToString("N"))).FullName);
+            Directory.SetCurrentDirectory(TrayApp.NewFolder("config-"));
             File.WriteAllText("Konfiguration.txt", TrayApp.Configuration());
             AppSettings.ReadConfiguration();
 

@@ -1,4 +1,3 @@
-using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Threading;
@@ -95,7 +94,7 @@ namespace PowersavingTray.Tests
             using (var app = new TrayApp(TrayApp.Configuration(monitoring: false, performance: plan), ""))
             {
                 app.Record("powercfg");
-                File.WriteAllText(Path.Combine(app.Folder, "scheme"), TrayApp.PowerSaver);
+                app.WriteFile("scheme", TrayApp.PowerSaver);
                 app.Click("Set Performance");
                 Assert.Null(app.Recorded("powercfg"));
                 Assert.Equal("Set Energy Saving ✓", app.MenuTexts[1]);
