@@ -131,9 +131,6 @@ internal class Program
     /// </summary>
     public static void SetIconAndTexts(AppSettings settings)
     {
-        // Short pause so that a powercfg /s started just before has a chance to apply before the
-        // active plan is queried.
-        System.Threading.Thread.Sleep(50);
         string currentPlanGuid = PowerPlanHelper.GetActivePowerPlan();
         // Any plan other than the performance plan, including an unreadable one (null), shows the
         // energy-saving icon.
@@ -152,6 +149,10 @@ internal class Program
         setMenuItemEnergySaving.Text = (currentPlanGuid == settings.EnergySavingPlanGuid ? "Set Energy Saving ✓" : "Set Energy Saving");
         toggleMenuItemMonitor.Text = (settings.MonitoringEnabled ? "Monitoring ✓" : "Monitoring ✖");
         toggleMenuItemForegroundMonitoring.Text = (settings.ForegroundMonitoringEnabled ? "Foreground Monitoring ✓" : "Foreground Monitoring ✖");
+
+        // The timer follows the settings as well, so values saved in the settings window apply at once.
+        timerMonitoring.Interval = settings.MonitoringIntervalSeconds * 1000;
+        timerMonitoring.Enabled = settings.MonitoringEnabled;
     }
 
     /// <summary>
@@ -179,6 +180,7 @@ internal class Program
             User32Interop.GetWindowThreadProcessId(foregroundWindow, out int foregroundProcessId);
 
             Process[] runningProcesses = Process.GetProcessesByName(processName);
+            Array.ForEach(runningProcesses, runningProcess => runningProcess.Dispose()); // only the count is used
             if (runningProcesses.Length > 0 && !activeProcesses.Contains(processName))
             {
                 activeProcesses.Add(processName); // add to active process list
@@ -226,8 +228,22 @@ internal class Program
     {
         IntPtr foregroundWindow = User32Interop.GetForegroundWindow();
         User32Interop.GetWindowThreadProcessId(foregroundWindow, out int foregroundProcessId);
-        var foregroundprocess = Process.GetProcessById(foregroundProcessId);
-        return foregroundprocess.ProcessName;
+        try
+        {
+            using (var foregroundprocess = Process.GetProcessById(foregroundProcessId))
+            {
+                return foregroundprocess.ProcessName;
+            }
+        }
+        // The owner can exit between the two lookups; then no listed process owns the window.
+        catch (ArgumentException)
+        {
+            return null;
+        }
+        catch (InvalidOperationException)
+        {
+            return null;
+        }
     }
 
     /// <summary>
@@ -263,13 +279,17 @@ internal class Program
     {
         if (!string.IsNullOrEmpty(planGuid) && planGuid.Trim().IndexOfAny(new[] { ' ', '\t', '"' }) < 0)
         {
-            Process.Start(new ProcessStartInfo
+            // Waiting for powercfg lets SetIconAndTexts read the plan that was just set.
+            using (Process powercfg = Process.Start(new ProcessStartInfo
             {
                 FileName = "powercfg",
                 Arguments = "/s " + planGuid.Trim(), // set the Power Plan
                 CreateNoWindow = true,
                 WindowStyle = ProcessWindowStyle.Hidden
-            });
+            }))
+            {
+                powercfg.WaitForExit();
+            }
         }
 
         SetIconAndTexts(settings);

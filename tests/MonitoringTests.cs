@@ -8,6 +8,9 @@ namespace PowersavingTray.Tests
 {
     public class MonitoringTests
     {
+        private static void SetWindowPid(string window, int pid) =>
+            Process.Start("xprop", $"-id {window} -f _NET_WM_PID 32c -set _NET_WM_PID {pid}").WaitForExit();
+
         [Fact]
         public void ListedProcessSelectsPerformanceWhileItRunsAndIsListed()
         {
@@ -46,6 +49,13 @@ namespace PowersavingTray.Tests
                 Assert.Equal(TrayApp.PowerSaver, app.ActiveScheme);
 
                 Process.Start("xdotool", "windowfocus " + window).WaitForExit();
+                TrayApp.WaitFor(() => app.ActiveScheme == TrayApp.HighPerformance);
+
+                // an owner that has exited meanwhile is no listed process in the foreground
+                search.WaitForExit();
+                SetWindowPid(window, search.Id);
+                TrayApp.WaitFor(() => app.ActiveScheme == TrayApp.PowerSaver);
+                SetWindowPid(window, clock.Id);
                 TrayApp.WaitFor(() => app.ActiveScheme == TrayApp.HighPerformance);
 
                 clock.Kill();

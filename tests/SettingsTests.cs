@@ -28,8 +28,18 @@ namespace PowersavingTray.Tests
                     TrayApp.Find<TextBox>(form, "processListTextBox").Text
                 }));
 
+                // an interval that is no whole number above 0 saves nothing and keeps the window open
+                app.Ui(() => TrayApp.Find<TextBox>(form, "monitoringIntervalTextBox").Text = "0");
+                app.BeginUi(() => TrayApp.Find<Button>(form, "saveButton").PerformClick());
+                Form message = null;
+                TrayApp.WaitFor(() => (message = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is SettingsForm)))) != null);
+                app.Ui(() => { message.Close(); return 0; });
+                Assert.Equal(TrayApp.Configuration(monitoring: false), app.ReadFile("Konfiguration.txt"));
+                Assert.False(app.Ui(() => form.IsDisposed));
+
                 app.Ui(() =>
                 {
+                    TrayApp.Find<TextBox>(form, "monitoringIntervalTextBox").Text = "1";
                     TrayApp.Find<TextBox>(form, "performancePlanTextBox").Text = TrayApp.Balanced;
                     TrayApp.Find<CheckBox>(form, "foregroundMonitoringCheckBox").Checked = true;
                     TrayApp.Find<TextBox>(form, "processListTextBox").Text = "gamma";
@@ -41,6 +51,20 @@ namespace PowersavingTray.Tests
                 Assert.Equal("gamma", app.ReadFile("ProzessListe.txt").Trim());
                 Assert.Equal("Performance", app.TrayText);
                 Assert.Contains("Foreground Monitoring ✓", app.MenuTexts);
+
+                // monitoring switched on in the window starts the timer that the menu stopped, at the new interval
+                app.Click("Monitoring");
+                app.Click("Monitoring");
+                form = OpenSettings(app);
+                app.Ui(() =>
+                {
+                    TrayApp.Find<CheckBox>(form, "monitoringCheckBox").Checked = true;
+                    TrayApp.Find<TextBox>(form, "monitoringIntervalTextBox").Text = "2";
+                    TrayApp.Find<Button>(form, "saveButton").PerformClick();
+                    return 0;
+                });
+                Assert.Equal(2000, app.Ui(() => app.Field<Timer>("timerMonitoring").Interval));
+                TrayApp.WaitFor(() => app.ActiveScheme == TrayApp.PowerSaver);
             }
         }
 

@@ -13,6 +13,8 @@ namespace PowersavingTray.Tests
         {
             using (var app = new TrayApp(TrayApp.Configuration(monitoring: false), ""))
             {
+                // a powercfg that takes its time still shows the plan it set
+                TrayApp.WriteScript(app.Folder + "/powercfg", "sleep 0.5; PATH=${PATH#*:} exec powercfg \"$@\"");
                 app.Click("Set Performance");
                 Assert.Equal(TrayApp.HighPerformance, app.ActiveScheme);
                 Assert.Equal("Performance", app.TrayText);

@@ -25,6 +25,7 @@ namespace PowersavingTray
             // buffer fills.
             string output = process.StandardOutput.ReadToEnd();
             process.WaitForExit();
+            process.Dispose();
 
             // Parse the GUID from the "powercfg" result
             string[] lines = output.Split(new[] { '\n' });

@@ -76,6 +76,14 @@ namespace PowersavingTray
 
         private void SaveButton_Click(object sender, EventArgs e)
         {
+            // An interval that is no whole number above 0 would make SaveSettings throw, or the timer
+            // at the next start; the window stays open so that it can be corrected.
+            if (!int.TryParse(monitoringIntervalTextBox.Text, out int interval) || interval < 1)
+            {
+                MessageBox.Show("The monitoring interval must be a whole number of seconds above 0.", Text);
+                return;
+            }
+
             SaveSettings();
 
             Close();
@@ -97,6 +105,7 @@ namespace PowersavingTray
                 WindowStyle = ProcessWindowStyle.Normal
             };
             process.Start();
+            process.Dispose();
         }
 
         private void GetPlansButton_Click(object sender, EventArgs e)
@@ -176,7 +185,8 @@ namespace PowersavingTray
             pickerForm.Controls.Add(cancelButton);
 
 
-            var processes = Process.GetProcesses()
+            Process[] allProcesses = Process.GetProcesses();
+            var processes = allProcesses
             .Where(p =>
             {
                 // Reading properties of another process can throw for protected or exiting
@@ -221,11 +231,15 @@ namespace PowersavingTray
                     // case-sensitive.
                     if (!processListTextBox.Lines.Contains(selectedItem.ToString()))
                     {
-                        processListTextBox.AppendText(Environment.NewLine + selectedItem);
+                        processListTextBox.AppendText((processListTextBox.TextLength > 0 ? Environment.NewLine : "") + selectedItem);
                     }
                 }
                 
             }
+
+            // The search filter needs the processes until the picker is closed.
+            Array.ForEach(allProcesses, process => process.Dispose());
+            pickerForm.Dispose();
         }
 
         // init
