@@ -29,13 +29,16 @@ namespace PowersavingTray.Tests
                 }));
 
                 // an interval that is no whole number above 0 saves nothing and keeps the window open
-                app.Ui(() => TrayApp.Find<TextBox>(form, "monitoringIntervalTextBox").Text = "0");
-                app.BeginUi(() => TrayApp.Find<Button>(form, "saveButton").PerformClick());
-                Form message = null;
-                TrayApp.WaitFor(() => (message = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is SettingsForm)))) != null);
-                app.Ui(() => { message.Close(); return 0; });
-                Assert.Equal(TrayApp.Configuration(monitoring: false), app.ReadFile("Konfiguration.txt"));
-                Assert.False(app.Ui(() => form.IsDisposed));
+                foreach (string interval in new[] { "", "0" })
+                {
+                    app.Ui(() => TrayApp.Find<TextBox>(form, "monitoringIntervalTextBox").Text = interval);
+                    app.BeginUi(() => TrayApp.Find<Button>(form, "saveButton").PerformClick());
+                    Form message = null;
+                    TrayApp.WaitFor(() => (message = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is SettingsForm)))) != null);
+                    app.Ui(() => { message.Close(); return 0; });
+                    Assert.Equal(TrayApp.Configuration(monitoring: false), app.ReadFile("Konfiguration.txt"));
+                    Assert.False(app.Ui(() => form.IsDisposed));
+                }
 
                 app.Ui(() =>
                 {
