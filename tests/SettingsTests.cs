@@ -13,6 +13,14 @@ namespace PowersavingTray.Tests
             return app.Ui(() => Application.OpenForms.OfType<SettingsForm>().Single());
         }
 
+        /// <summary>Waits for a dialog that the UI thread opens, e.g. while a handler shows it modally.</summary>
+        private static Form WaitForForm(TrayApp app, System.Func<Form, bool> match)
+        {
+            Form form = null;
+            TrayApp.WaitFor(() => (form = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(match))) != null);
+            return form;
+        }
+
         [Fact]
         public void SettingsOpensOnceFilledFromFilesAndSaveAppliesAtOnce()
         {
@@ -33,8 +41,7 @@ namespace PowersavingTray.Tests
                 {
                     app.Ui(() => TrayApp.Find<TextBox>(form, "monitoringIntervalTextBox").Text = interval);
                     app.BeginUi(() => TrayApp.Find<Button>(form, "saveButton").PerformClick());
-                    Form message = null;
-                    TrayApp.WaitFor(() => (message = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => !(f is SettingsForm)))) != null);
+                    Form message = WaitForForm(app, f => !(f is SettingsForm));
                     app.Ui(() => { message.Close(); return 0; });
                     Assert.Equal(TrayApp.Configuration(monitoring: false), app.ReadFile("Konfiguration.txt"));
                     Assert.False(app.Ui(() => form.IsDisposed));
@@ -102,8 +109,7 @@ namespace PowersavingTray.Tests
         private static void Pick(TrayApp app, SettingsForm form, string button, params string[] names)
         {
             app.BeginUi(() => form.Controls.OfType<Button>().First(b => b.Text == "choose").PerformClick());
-            Form picker = null;
-            TrayApp.WaitFor(() => (picker = app.Ui(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == "Select Processes"))) != null);
+            Form picker = WaitForForm(app, f => f.Text == "Select Processes");
             app.Ui(() =>
             {
                 ListBox list = picker.Controls.OfType<ListBox>().Single();
