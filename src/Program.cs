@@ -187,8 +187,8 @@ internal class Program
             }
 
             // Evaluated once per listed name; each call starts a process lookup.
-            var foregroundp = GetForegroundProcessName();
-            if (runningProcesses.Length > 0 && settings.ForegroundMonitoringEnabled && foregroundp == processName)
+            var foregroundProcessName = GetForegroundProcessName();
+            if (runningProcesses.Length > 0 && settings.ForegroundMonitoringEnabled && foregroundProcessName == processName)
             {
                 foregrounded = true;
             }
@@ -230,9 +230,9 @@ internal class Program
         User32Interop.GetWindowThreadProcessId(foregroundWindow, out int foregroundProcessId);
         try
         {
-            using (var foregroundprocess = Process.GetProcessById(foregroundProcessId))
+            using (var foregroundProcess = Process.GetProcessById(foregroundProcessId))
             {
-                return foregroundprocess.ProcessName;
+                return foregroundProcess.ProcessName;
             }
         }
         // The owner can exit between the two lookups; then no listed process owns the window.
