@@ -43,6 +43,7 @@ namespace PowersavingTray.Tests
                     app.BeginUi(() => TrayApp.Find<Button>(form, "saveButton").PerformClick());
                     Form message = WaitForForm(app, f => !(f is SettingsForm));
                     app.Ui(() => { message.Close(); return 0; });
+                    TrayApp.WaitFor(() => !app.Ui(() => Application.OpenForms.Cast<Form>().Contains(message))); // else the next wait finds it
                     Assert.Equal(TrayApp.Configuration(monitoring: false), app.ReadFile("Konfiguration.txt"));
                     Assert.False(app.Ui(() => form.IsDisposed));
                 }
@@ -118,6 +119,8 @@ namespace PowersavingTray.Tests
                 picker.Controls.OfType<Button>().First(b => b.Text == button).PerformClick();
                 return 0;
             });
+            // the picker is disposed once the handler has taken the selection, so the next call finds a new one
+            TrayApp.WaitFor(() => app.Ui(() => picker.IsDisposed));
         }
     }
 }
