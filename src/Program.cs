@@ -175,10 +175,6 @@ internal class Program
 
         foreach (string processName in processesToMonitor)
         {
-            // get the Id of the rpocess currently in the foreground
-            IntPtr foregroundWindow = User32Interop.GetForegroundWindow();
-            User32Interop.GetWindowThreadProcessId(foregroundWindow, out int foregroundProcessId);
-
             Process[] runningProcesses = Process.GetProcessesByName(processName);
             Array.ForEach(runningProcesses, runningProcess => runningProcess.Dispose()); // only the count is used
             if (runningProcesses.Length > 0 && !activeProcesses.Contains(processName))
